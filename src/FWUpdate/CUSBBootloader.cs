@@ -62,6 +62,7 @@ namespace FwUpdate
                 // A parse failure returns before the device is touched, so nothing has been sent.
                 return -1;
             }
+            NotifyStepCompleted(Steps.PARSEDDLD, new object[] { dataList.Count });
 
             // connect to the device
             if (ConnectToUSBDevice(devicePath) == false)
@@ -69,6 +70,7 @@ namespace FwUpdate
                 System.Console.WriteLine("USB Connect failed");
                 return -2;
             }
+            NotifyStepCompleted(Steps.CONNECTTOUSB, new object[] { devicePath });
 
             // enter bootloader
             result = EnterBootloader(dataList[0]);
@@ -77,6 +79,7 @@ namespace FwUpdate
                 System.Console.WriteLine("Enter bootlaoder failed");
                 return -3;
             }
+            NotifyStepCompleted(Steps.ENTERBOOTLOADER, new object[] { result });
 
             // Send all the packets from the 2nd up to the last one
             // exclusively.
@@ -89,6 +92,7 @@ namespace FwUpdate
                     System.Console.WriteLine("Program failed");
                     return -4;
                 }
+                NotifyStepCompleted(Steps.PROGRAM, new object[] { index, dataList.Count - 2 });
             }
 
             // exit the bootalder
@@ -99,6 +103,7 @@ namespace FwUpdate
                 return -5;
 
             }
+            NotifyStepCompleted(Steps.EXITBOOTLOADER, new object[] { result });
 
             // disconnect from the device
             if (DisconnectFromUSBDevice() == false)
@@ -106,6 +111,7 @@ namespace FwUpdate
                 System.Console.WriteLine("USB disconnect failed");
                 return -6;
             }
+            NotifyStepCompleted(Steps.DISCONNECTFROMUSB, new object[] { devicePath });
 
             // Each failing step has its own negative code, -1 to -6. On success this is
             // ExitBootloader's non-negative result, which is 1 for both transports shown.
