@@ -60,7 +60,7 @@ namespace FwUpdate.Tests
             listener.Prefixes.Add(addr + "/");
             listener.Start();
             string expected = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("admin:secret"));
-            Task.Run(() =>
+            Task server = Task.Run(() =>
             {
                 for (int i = 0; i < 20 && listener.IsListening; i++)
                 {
