@@ -113,8 +113,6 @@ namespace CyUSB
         {
             if (!m_bIn)
             {
-                if (buf == null || buf.Length < len)
-                    return false;
                 m_Device.m_bReplyPending = true;
                 return true;
             }
