@@ -65,6 +65,7 @@ namespace FwUpdate
                 if (HID_API.HidD_GetPreparsedData(hidHandle, ref preparsedDataPointer))
                 {
                     HID_API.HidP_GetCaps(preparsedDataPointer, ref hidCaps);
+                    HID_API.HidD_FreePreparsedData(preparsedDataPointer);
 
                     #region
                     // Both lengths count the report ID byte. An OutputReportByteLength of 65 means
@@ -78,7 +79,10 @@ namespace FwUpdate
                     #endregion
                 }
                 else
+                {
+                    HID_API.CloseHandle(hidHandle);
                     return false;
+                }
                    
                 // Discards input reports queued before this connection, so the first read returns
                 // a reply to this session's writes.
@@ -154,8 +158,8 @@ namespace FwUpdate
                 // ReadFile result decides.
                 if(!(statusPacket[1] == 0x20 && statusPacket[2] == 0x20))
                     if (!(statusPacket[1] == 0x21 && statusPacket[2] == 0x21))
-                        if (!(statusPacket[0] == 0x00 || statusPacket[1] == 0x01))
-                            if (!(statusPacket[0] == 0x00 || statusPacket[1] == 0x02))
+                        if (!(statusPacket[0] == 0x00 && statusPacket[1] == 0x01))
+                            if (!(statusPacket[0] == 0x00 && statusPacket[1] == 0x02))
                             return false;
                 #endregion
                 

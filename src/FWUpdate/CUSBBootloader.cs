@@ -77,6 +77,7 @@ namespace FwUpdate
             if (CUSBBootloader.SUCCEEDED(result) == false)
             {
                 System.Console.WriteLine("Enter bootlaoder failed");
+                DisconnectFromUSBDevice();
                 return -3;
             }
             NotifyStepCompleted(Steps.ENTERBOOTLOADER, new object[] { result });
@@ -90,6 +91,7 @@ namespace FwUpdate
                 if (CUSBBootloader.SUCCEEDED(result) == false)
                 {
                     System.Console.WriteLine("Program failed");
+                    DisconnectFromUSBDevice();
                     return -4;
                 }
                 NotifyStepCompleted(Steps.PROGRAM, new object[] { index, dataList.Count - 2 });
@@ -100,6 +102,7 @@ namespace FwUpdate
             if (CUSBBootloader.SUCCEEDED(result) == false)
             {
                 System.Console.WriteLine("Exit bootlaoder failed");
+                DisconnectFromUSBDevice();
                 return -5;
 
             }
@@ -202,6 +205,7 @@ namespace FwUpdate
                 return false;
             while ((s = strm.ReadLine()) != null)
                 lines.Add(s);
+            strm.Close();
 
             Byte[] array;
             string s2;
@@ -216,7 +220,6 @@ namespace FwUpdate
                 }
                 dataList.Add(array);
             }
-            strm.Close();
             return true;
         }
 

@@ -231,6 +231,9 @@ namespace FwUpdate
         internal static extern int HidP_GetCaps(IntPtr PreparsedData, ref HIDP_CAPS Capabilities);
 
         [DllImport("hid.dll", SetLastError = true)]
+        internal static extern bool HidD_FreePreparsedData(IntPtr PreparsedData);
+
+        [DllImport("hid.dll", SetLastError = true)]
         internal static extern bool HidD_FlushQueue(IntPtr HidDeviceObject);
 
         [DllImport("hid.dll", SetLastError = true)]
@@ -338,7 +341,7 @@ namespace FwUpdate
                 int error = GetLastError();                
               
                 #endregion
-                if (hidHandle != System.IntPtr.Zero)
+                if (hidHandle != new IntPtr(INVALID_HANDLE_VALUE))
                 {
                     #region GET VENDOR-ID AND PRODUCT ID
 

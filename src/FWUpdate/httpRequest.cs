@@ -16,8 +16,8 @@ namespace FWUpdate
             X509Chain chain,
             SslPolicyErrors sslPolicyErrors)
         {
-            // Allow all certificates
-            return true;
+            // Accept only certificates that pass the standard checks.
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
 
         public static async Task<string> get(string addr, string path, string id, string pw, int timeout)
@@ -55,11 +55,10 @@ namespace FWUpdate
 
         public static int httpPostHelper(string addr, string path, string header, string body, string id, string pw, out string res)
         {
-            ServicePointManager.ServerCertificateValidationCallback = delegate (object send, X509Certificate cert, X509Chain chain, SslPolicyErrors sslPolicyError) { return true; };
-
             var host = addr + path;
 
             var httpWebReq = (HttpWebRequest)WebRequest.Create(host);
+            httpWebReq.ServerCertificateValidationCallback = ValidateCertificate;
             httpWebReq.Credentials = new NetworkCredential(id, pw);
             httpWebReq.ContentType = header;
             httpWebReq.Method = "POST";

@@ -4,7 +4,8 @@
  * that FwUpdate.HID_API declares and the project calls, and acts as ONE simulated HID bootloader
  * device, VID 0x1234, PID 0x0001, reached through the interface path DEVICE_PATH below.
  * The device takes each output report and answers the next input report read with
- * report ID 0, then 0x20 0x20; a read with nothing written before it fails.
+ * report ID 0, then 0x20 0x20, or 0xFF 0xFF when the report held only zeros (an empty DLD
+ * line), which it refuses; a read with nothing written before it fails.
  * Feature report 6 answers with byte 2 non-zero once report 6 was set with byte 1 = 1.
  * BOOL results are 4-byte ints, as Mono marshals a DllImport bool.
  */
@@ -37,6 +38,7 @@ typedef struct { uint32_t Data1; uint16_t Data2, Data3; uint8_t Data4[8]; } GUID
 
 static int g_open;          /* the device handle is open */
 static int g_replyPending;  /* an output report waits for its reply */
+static int g_refused;       /* the last output report held only zeros */
 static int g_featureArmed;  /* feature report 6 was set with byte 1 = 1 */
 static int g_lastError;
 
@@ -85,6 +87,10 @@ int WriteFile(intptr_t h, const uint8_t *buffer, uint32_t count, uint32_t *writt
     if (!is_device(h))
         return fail(ERROR_INVALID_HANDLE);
     g_replyPending = 1;
+    g_refused = 1;
+    for (uint32_t i = 1; i < count; i++)
+        if (buffer[i] != 0)
+            g_refused = 0;
     *written = count;
     return 1;
 }
@@ -96,8 +102,8 @@ int ReadFile(intptr_t h, uint8_t *buffer, uint32_t count, uint32_t *read, void *
         return fail(ERROR_INVALID_HANDLE);
     g_replyPending = 0;
     memset(buffer, 0, count);
-    buffer[1] = 0x20;
-    buffer[2] = 0x20;
+    buffer[1] = g_refused ? 0xFF : 0x20;
+    buffer[2] = g_refused ? 0xFF : 0x20;
     *read = count < REPORT_LENGTH ? count : REPORT_LENGTH;
     return 1;
 }
@@ -115,6 +121,11 @@ int HidD_GetPreparsedData(intptr_t h, intptr_t *preparsed)
         return fail(ERROR_INVALID_HANDLE);
     *preparsed = DEVICE_HANDLE;
     return 1;
+}
+
+int HidD_FreePreparsedData(intptr_t preparsed)
+{
+    return preparsed == DEVICE_HANDLE;
 }
 
 int HidP_GetCaps(intptr_t preparsed, HIDP_CAPS *caps)

@@ -1,9 +1,13 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -88,10 +92,57 @@ namespace FwUpdate.Tests
                 string res;
                 Assert.Equal(200, FWUpdate.httpRequest.httpPostHelper(addr, "/vca", "text/plain", "on", "admin", "secret", out res));
                 Assert.Equal("POST /vca on", res);
+                Assert.Null(ServicePointManager.ServerCertificateValidationCallback);
             }
             finally
             {
                 listener.Close();
+            }
+        }
+
+        /// <summary>
+        /// A server on 127.0.0.1 that answers each HTTPS request with "ok" under a self-signed
+        /// certificate, which the standard checks refuse.
+        /// </summary>
+        [Fact]
+        public async Task HttpRequestRefusesAServerCertificateThatFailsTheChecks()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            foreach (string args in new[] { "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 1 -subj /CN=127.0.0.1",
+                "pkcs12 -export -legacy -inkey key.pem -in cert.pem -out cert.pfx -passout pass:" })
+                Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false }).WaitForExit();
+            var cert = new X509Certificate2(Path.Combine(dir, "cert.pfx"), "");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string addr = "https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task server = Task.Run(() =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = listener.AcceptTcpClient(); } catch (Exception) { return; }
+                    try
+                    {
+                        var ssl = new SslStream(client.GetStream());
+                        ssl.AuthenticateAsServer(cert);
+                        ssl.Read(new byte[4096], 0, 4096);
+                        byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok");
+                        ssl.Write(reply, 0, reply.Length);
+                    }
+                    catch (Exception) { }
+                    client.Close();
+                }
+            });
+            try
+            {
+                Assert.Equal("Failed - Cannot connect to camera", await FWUpdate.httpRequest.get(addr, "/info", "admin", "secret", 5000));
+                Assert.Equal("Failed - Cannot connect to camera", await FWUpdate.httpRequest.post(addr, "/set", "text/plain", new byte[1], "admin", "secret"));
+                string res;
+                Assert.Throws<WebException>(() => FWUpdate.httpRequest.httpPostHelper(addr, "/vca", "text/plain", "on", "admin", "secret", out res));
+            }
+            finally
+            {
+                listener.Stop();
             }
         }
     }

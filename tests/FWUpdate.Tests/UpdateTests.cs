@@ -94,6 +94,18 @@ namespace FwUpdate.Tests
         }
 
         [Fact]
+        public void HidDeviceRefusingTheEnterPacketFailsTheUpdate()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "", "0011", "0011" });
+            var steps = new List<Steps>();
+            var packets = new List<byte[]>();
+
+            Assert.Equal(-3, Run(Create("HID"), file, HidPath, steps, packets, packets));
+            Assert.Equal("PARSEDDLD CONNECTTOUSB", string.Join(" ", steps));
+        }
+
+        [Fact]
         public void BadFilesThrowBeforeAnythingIsSent()
         {
             string nonHex = Path.GetTempFileName();
