@@ -52,9 +52,8 @@ namespace FwUpdate
         /// </returns>
         public int UpdateFirmware(string filePath, string devicePath)
         {
-            // Replaced by the list ParseDldFile builds.
             int result = 0;
-            List<Byte[]> dataList = new List<byte[]>();
+            List<Byte[]> dataList;
 
             // parse the DLD file
             if (ParseDldFile(filePath, out dataList) == false)
@@ -130,8 +129,8 @@ namespace FwUpdate
             // This is a lock-free add. CompareExchange stores the combined delegate only if
             // m_hStatus still holds the value read; otherwise it retries with the newer value.
             // Without this, a concurrent add or remove could be lost.
-            add { UpdatingStatusHandler hStatusTmp = (UpdatingStatusHandler)m_hStatus; UpdatingStatusHandler hStatus; do { hStatus = hStatusTmp; UpdatingStatusHandler hNewStatus = (UpdatingStatusHandler)Delegate.Combine(hStatus, value); hStatusTmp = (UpdatingStatusHandler)System.Threading.Interlocked.CompareExchange(ref m_hStatus, hNewStatus, hStatus); } while (hStatusTmp != hStatus); }
-            remove { UpdatingStatusHandler hStatusTmp = (UpdatingStatusHandler)m_hStatus; UpdatingStatusHandler hStatus; do { hStatus = hStatusTmp; UpdatingStatusHandler hNewStatus = (UpdatingStatusHandler)Delegate.Remove(hStatus, value); hStatusTmp = (UpdatingStatusHandler)System.Threading.Interlocked.CompareExchange(ref m_hStatus, hNewStatus, hStatus); } while (hStatusTmp != hStatus); }
+            add { UpdatingStatusHandler hStatusTmp = m_hStatus; UpdatingStatusHandler hStatus; do { hStatus = hStatusTmp; UpdatingStatusHandler hNewStatus = (UpdatingStatusHandler)Delegate.Combine(hStatus, value); hStatusTmp = System.Threading.Interlocked.CompareExchange(ref m_hStatus, hNewStatus, hStatus); } while (hStatusTmp != hStatus); }
+            remove { UpdatingStatusHandler hStatusTmp = m_hStatus; UpdatingStatusHandler hStatus; do { hStatus = hStatusTmp; UpdatingStatusHandler hNewStatus = (UpdatingStatusHandler)Delegate.Remove(hStatus, value); hStatusTmp = System.Threading.Interlocked.CompareExchange(ref m_hStatus, hNewStatus, hStatus); } while (hStatusTmp != hStatus); }
         }
 
         /// <summary>
@@ -140,8 +139,8 @@ namespace FwUpdate
         public event UpdatingPacketsHandler OnSendPacket
         {
             // Same lock-free retry as OnStatusChange, applied to m_hPackets.
-            add { UpdatingPacketsHandler hPacketsTmp = (UpdatingPacketsHandler)m_hPackets; UpdatingPacketsHandler hPackets; do { hPackets = hPacketsTmp; UpdatingPacketsHandler hNewPackets = (UpdatingPacketsHandler)Delegate.Combine(hPackets, value); hPacketsTmp = (UpdatingPacketsHandler)System.Threading.Interlocked.CompareExchange(ref m_hPackets, hNewPackets, hPackets); } while (hPacketsTmp != hPackets); }
-            remove { UpdatingPacketsHandler hPacketsTmp = (UpdatingPacketsHandler)m_hPackets; UpdatingPacketsHandler hPackets; do { hPackets = hPacketsTmp; UpdatingPacketsHandler hNewPackets = (UpdatingPacketsHandler)Delegate.Remove(hPackets, value); hPacketsTmp = (UpdatingPacketsHandler)System.Threading.Interlocked.CompareExchange(ref m_hPackets, hNewPackets, hPackets); } while (hPacketsTmp != hPackets); }
+            add { UpdatingPacketsHandler hPacketsTmp = m_hPackets; UpdatingPacketsHandler hPackets; do { hPackets = hPacketsTmp; UpdatingPacketsHandler hNewPackets = (UpdatingPacketsHandler)Delegate.Combine(hPackets, value); hPacketsTmp = System.Threading.Interlocked.CompareExchange(ref m_hPackets, hNewPackets, hPackets); } while (hPacketsTmp != hPackets); }
+            remove { UpdatingPacketsHandler hPacketsTmp = m_hPackets; UpdatingPacketsHandler hPackets; do { hPackets = hPacketsTmp; UpdatingPacketsHandler hNewPackets = (UpdatingPacketsHandler)Delegate.Remove(hPackets, value); hPacketsTmp = System.Threading.Interlocked.CompareExchange(ref m_hPackets, hNewPackets, hPackets); } while (hPacketsTmp != hPackets); }
         }
 
         /// <summary>
@@ -233,8 +232,7 @@ namespace FwUpdate
         protected bool ConnectToUSBDevice(string Path)
         {
             // connect to the USB device
-            bool result = m_Transport.ConnectToUSBDevice(Path);
-            return result;
+            return m_Transport.ConnectToUSBDevice(Path);
         }
 
         /// <summary>
@@ -244,9 +242,7 @@ namespace FwUpdate
         protected bool DisconnectFromUSBDevice()
         {
             // disconnect from the USB device
-            bool result = m_Transport.DisconnectFromUSBDevice();
-
-            return result;
+            return m_Transport.DisconnectFromUSBDevice();
         }
 
 
@@ -259,9 +255,8 @@ namespace FwUpdate
         protected int Program(Byte[] data)
         {
             Byte[] inData;
-            // GetUSBPackets replaces both of these with new 64-byte arrays.
-            Byte[] packetLow = new Byte[65];
-            Byte[] packetHigh = new Byte[65];
+            Byte[] packetLow;
+            Byte[] packetHigh;
 
             GetUSBPackets(data, out packetLow, out packetHigh);
 
@@ -310,7 +305,7 @@ namespace FwUpdate
             int sum = 0;
 
             // The sum is at most 46 * 255 = 11730, so the int cannot overflow.
-            for (Byte i = 0; i < (Byte)46; i++)
+            for (Byte i = 0; i < 46; i++)
                 sum += data[i];
 
             // This keeps the low byte of the sum. For example, a sum of 300 gives 44.

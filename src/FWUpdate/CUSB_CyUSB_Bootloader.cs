@@ -38,14 +38,14 @@ namespace FwUpdate
             bResult = m_Transport.WriteData(ref packet);
             // The packet is reported before the write result is checked, so a failed attempt still
             // appears in the packet log. The IN report below follows the same order.
-            NotifyPackets(FwUpdate.Packets.OUT, packet);
+            NotifyPackets(Packets.OUT, packet);
             if (bResult == false)
                 return -1;
 
             // ask the IN packet
             Byte[] result;
             bResult = m_Transport.ReadData(out result);
-            NotifyPackets(FwUpdate.Packets.IN, result);
+            NotifyPackets(Packets.IN, result);
             if (bResult == false)
                 return -1;
             else
@@ -71,14 +71,14 @@ namespace FwUpdate
 
             bResult = m_Transport.WriteData(ref packet);
             // Reported even when the write failed, as in EnterBootloader.
-            NotifyPackets(FwUpdate.Packets.OUT, packet);
+            NotifyPackets(Packets.OUT, packet);
             if (bResult == false)
                 return -1;
 
             // ask the IN packet
             Byte[] result;
             bResult = m_Transport.ReadData(out result);
-            NotifyPackets(FwUpdate.Packets.IN, result);
+            NotifyPackets(Packets.IN, result);
             if (bResult == false)
                 return -1;
             else
