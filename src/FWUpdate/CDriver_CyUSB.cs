@@ -19,20 +19,18 @@ namespace FwUpdate
             {
                 _usbDevices = new CyUSB.USBDeviceList(CyConst.DEVICES_CYUSB);
 
-                string[] devicestr = new string[3];
-
                 // LastIndexOf is case-sensitive, so the path must contain lowercase "vid" and
                 // "pid". Any exception in this block, such as a parse error, turns into a false
                 // return.
-                int j = Path.LastIndexOf("vid");
-                int i = Path.LastIndexOf("pid");
+                int vidIndex = Path.LastIndexOf("vid");
+                int pidIndex = Path.LastIndexOf("pid");
                 // +4 skips the three letters and one separator, so "vid_1234" yields "1234", which
                 // is read below as hex 0x1234.
-                string natVid = Path.Substring(j + 4, 4);
-                string natPid = Path.Substring(i + 4, 4);
+                string vidText = Path.Substring(vidIndex + 4, 4);
+                string pidText = Path.Substring(pidIndex + 4, 4);
 
                 // The as-cast gives null when the entry is not a CyUSBDevice.
-                m_cyDevice = _usbDevices[Convert.ToInt32(natVid, 16), Convert.ToInt32(natPid, 16)] as CyUSBDevice;
+                m_cyDevice = _usbDevices[Convert.ToInt32(vidText, 16), Convert.ToInt32(pidText, 16)] as CyUSBDevice;
 
                 if (m_cyDevice == null)
                     return false;

@@ -1,5 +1,4 @@
 using System;
-using FwUpdate;
 
 
 namespace FwUpdate
@@ -143,12 +142,10 @@ namespace FwUpdate
             #endregion
 
             #region READ BUFFER
-            statusPacket = new byte[hidCaps.InputReportByteLength];
             HID_API.OVERLAPPED HIDOverlapped=new HID_API.OVERLAPPED();            
-            bool overLappedResult = false;
             // Reads into the shared hidInputReport, and statusPacket then refers to that same
             // array. The next ReadData therefore overwrites a packet returned earlier.
-            overLappedResult = HID_API.ReadFile(hidHandle, hidInputReport, hidCaps.InputReportByteLength, out bytesRead, ref HIDOverlapped);
+            bool overLappedResult = HID_API.ReadFile(hidHandle, hidInputReport, hidCaps.InputReportByteLength, out bytesRead, ref HIDOverlapped);
             HID_API.CloseHandle(HIDOverlapped.hEvent);
                  
                 #region
