@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
 
 namespace FwUpdate
 {
@@ -402,16 +401,16 @@ namespace FwUpdate
         /// </summary>
         internal static void generateMACAddr()
         {
-            byte value1;
+            byte index;
             byte i;	
             byte j;
             Random rand = new Random();
             for (i = 0; i < 6; i++)
             {
-                value1 = (byte)(rand.Next(0, 50));
-                while (value1 >= 0x32)
-                    value1 -= 0x32;
-                MAC_ADDR[i] = rangeArray[value1];
+                index = (byte)(rand.Next(0, 50));
+                while (index >= 0x32)
+                    index -= 0x32;
+                MAC_ADDR[i] = rangeArray[index];
                 if (i > 0)
                     for (j = 0; j < i; j++)
                         if (MAC_ADDR[i] == MAC_ADDR[j])
