@@ -22,7 +22,7 @@ namespace FWUpdate
 
         public static async Task<string> get(string addr, string path, string id, string pw, int timeout)
         {
-            string a = addr + path;
+            string url = addr + path;
 
             try
             {
@@ -36,7 +36,7 @@ namespace FWUpdate
                 {
                     client.Timeout = TimeSpan.FromMilliseconds(timeout);
 
-                    var request = new HttpRequestMessage(HttpMethod.Get, a);
+                    var request = new HttpRequestMessage(HttpMethod.Get, url);
                     var response = await client.SendAsync(request);
 
                     if (response.IsSuccessStatusCode)
@@ -47,7 +47,7 @@ namespace FWUpdate
                         return "Failed - Cannot connect to camera";
                 }
             }
-            catch (Exception ne)
+            catch (Exception)
             {
                 return "Failed - Cannot connect to camera";
             }
@@ -55,9 +55,9 @@ namespace FWUpdate
 
         public static int httpPostHelper(string addr, string path, string header, string body, string id, string pw, out string res)
         {
-            var host = addr + path;
+            var url = addr + path;
 
-            var httpWebReq = (HttpWebRequest)WebRequest.Create(host);
+            var httpWebReq = (HttpWebRequest)WebRequest.Create(url);
             httpWebReq.ServerCertificateValidationCallback = ValidateCertificate;
             httpWebReq.Credentials = new NetworkCredential(id, pw);
             httpWebReq.ContentType = header;
@@ -72,24 +72,16 @@ namespace FWUpdate
                 var response = (HttpWebResponse)httpWebReq.GetResponse();
                 using (var reader = new StreamReader(response.GetResponseStream()))
                 {
-                    string responseBody = reader.ReadToEnd();
-                    res = responseBody;
+                    res = reader.ReadToEnd();
                     return (int)response.StatusCode;
                 }
             }
             catch (WebException wx)    //WebException for 400+ http response code, ProtocolError:401 Unauthorized
             {
-                var str1 = (wx.Response as HttpWebResponse)?.GetResponseStream();
+                var errorStream = (wx.Response as HttpWebResponse)?.GetResponseStream();
 
-                if (wx.Status == WebExceptionStatus.ProtocolError)
-                    _ = ((HttpWebResponse)wx.Response).StatusCode;
-
-                if (str1 != null)
-                {
-                    var strReader = new StreamReader(str1);
-                    strReader.Close();
-                    str1.Close();
-                }
+                if (errorStream != null)
+                    errorStream.Close();
                 res = "Failed to activate vca";
                 return -1;
             }
@@ -97,7 +89,7 @@ namespace FWUpdate
 
         public static async Task<string> post(string addr, string path, string header, byte[] body, string id, string pw)
         {
-            string a = addr + path;
+            string url = addr + path;
             try
             {
                 var handler = new HttpClientHandler
@@ -111,7 +103,7 @@ namespace FWUpdate
                     using (var content = new ByteArrayContent(body))
                     {
                         content.Headers.ContentType = new MediaTypeHeaderValue(header);
-                        var response = await client.PostAsync(a, content);
+                        var response = await client.PostAsync(url, content);
 
                         if (response.IsSuccessStatusCode)
                             return response.Content.ReadAsStringAsync().Result;
@@ -122,7 +114,7 @@ namespace FWUpdate
                     }
                 }
             }
-            catch (Exception ne)
+            catch (Exception)
             {
                 return "Failed - Cannot connect to camera";
             }
